@@ -19,6 +19,8 @@ namespace addSetup.Tests
   public class JobTests
   {
     private static readonly string s_strRegistry = Path.Combine(Path.GetTempPath(), "addSetup.Tests.registry");
+    // the README's stand-in for the host application's installed key
+    private static readonly string s_strHostKeyFolder = Path.Combine(s_strRegistry, "LocalMachine", "software", "anvilstudio");
     private const string Refusal = "Requires a valid registration key.";
     private int m_cShown;
 
@@ -30,8 +32,7 @@ namespace addSetup.Tests
     public JobTests()
     {
       Registry.LocalMachine.DeleteSubKeyTree(@"Software\AnvilStudio", false);
-      // the README's stand-in for the host application's installed key
-      Directory.CreateDirectory(Path.Combine(s_strRegistry, "LocalMachine", "software", "anvilstudio"));
+      Directory.CreateDirectory(s_strHostKeyFolder);
     }
 
     private static CAdlgKey Installer(string strPrefix)
@@ -126,7 +127,7 @@ namespace addSetup.Tests
     [Fact]
     public void HostApplicationMissingIsReported()
     {
-      Directory.Delete(Path.Combine(s_strRegistry, "LocalMachine", "software", "anvilstudio"));
+      Directory.Delete(s_strHostKeyFolder);
       string strMessage = null;
       AssertRefused(Install("sheet", form =>
       {
@@ -147,10 +148,9 @@ namespace addSetup.Tests
       if (strSubkey != null)
         using (RegistryKey reg = Key(strSubkey))
           reg.SetValue("u1", "Test User");
-      TextBox textName = null;
       Install("sheet", form =>
       {
-        textName = (TextBox)form.Controls["textName"];
+        TextBox textName = (TextBox)form.Controls["textName"];
         Assert.Equal(strSubkey == null ? "" : "Test User", textName.Text);
         Assert.Equal(strSubkey != null, textName.ReadOnly);
         Click(form, "cmdCancel");
