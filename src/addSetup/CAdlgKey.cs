@@ -17,9 +17,9 @@ namespace addSetup
 			// Any write failure is swallowed, so logging never aborts an install phase.
 			try
 			{
-				StreamWriter dos = File.AppendText(strLogPath);
-				dos.WriteLine(strLine);
-				dos.Close();
+				StreamWriter strmLog = File.AppendText(strLogPath);
+				strmLog.WriteLine(strLine);
+				strmLog.Close();
 			}
 			catch(Exception) {}
 		}
@@ -43,13 +43,13 @@ namespace addSetup
 			// shown here.
 			LogDictionary(stateSaver);
 			// Null when no Args parameter was supplied; passed to the dialog unchanged.
-			string regkey = Context.Parameters["Args"];
+			string strSetupPrefixArg = Context.Parameters["Args"];
 			IWin32Window win = ForegroundWindow.Instance;
 			DlgKey dlg = new DlgKey();
 
 			// Throwing InstallException makes the installer roll back, so no valid key means no
 			// install.
-			if(!dlg.ShowDlg(win,regkey,stateSaver))
+			if(!dlg.ShowDlg(win,strSetupPrefixArg,stateSaver))
     			throw new InstallException("Requires a valid registration key.");
   		}
 
