@@ -138,7 +138,7 @@ namespace addSetup
       bool fCreate = false;
       // Always true. It is passed as the writable flag, so addins2 and each add-in key are opened
       // for writing and created if missing.
-      bool fReadUser = !fCreate;
+      bool fWritable = !fCreate;
 
       LogEntry(DateTime.Now.ToString() + "," + strSetupPrefixArg + "," + m_fRunningAsAdmin);
       if (stateSaver != null)
@@ -153,17 +153,17 @@ namespace addSetup
       AccVerify.RsaInit();
 
       m_strSetupPrefixArg = strSetupPrefixArg.ToLower();
-      int iSpecialBitmask = 0;
+      int iPackBitmask = 0;
       // A pack name selects every add-in whose pack bits match. "pmix" is also an add-in prefix,
       // so it matches both ways.
       if (m_strSetupPrefixArg == "works")
-        iSpecialBitmask = PART_OF_PACK_Works;
+        iPackBitmask = PART_OF_PACK_Works;
       if (m_strSetupPrefixArg == "cpack1")
-        iSpecialBitmask = PART_OF_PACK_CPack1;
+        iPackBitmask = PART_OF_PACK_CPack1;
       if (m_strSetupPrefixArg == "cpack2")
-        iSpecialBitmask = PART_OF_PACK_CPack2;
+        iPackBitmask = PART_OF_PACK_CPack2;
       if (m_strSetupPrefixArg == "pmix")
-        iSpecialBitmask = PART_OF_PACK_PMix;
+        iPackBitmask = PART_OF_PACK_PMix;
 
       int iAddinCur;
       for (iAddinCur = 0; iAddinCur < CADDINS; iAddinCur++)
@@ -172,7 +172,7 @@ namespace addSetup
 
       // The argument must name either an add-in or a pack; otherwise nothing is done and false is
       // returned.
-      if (iAddinCur >= CADDINS && iSpecialBitmask == 0)
+      if (iAddinCur >= CADDINS && iPackBitmask == 0)
       {
         LogEntry("ex9");
         goto Exit;
@@ -182,7 +182,7 @@ namespace addSetup
       m_regLocal64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
       LogRegKey("regLocal64", m_regLocal64);
       if (m_regLocal64 != null)
-        regkeyAnvil = m_regLocal64.OpenSubKey(@"Software\AnvilStudio\", fReadUser);
+        regkeyAnvil = m_regLocal64.OpenSubKey(@"Software\AnvilStudio\", fWritable);
 
       // Registry.LocalMachine uses the process's default view. In a 32-bit process on a 64-bit
       // system that is the 32-bit view, which serves only as a fallback for the user name.
@@ -202,7 +202,7 @@ namespace addSetup
         regAddins1 = RegOpen(regkeyAnvil, "addins", false/*fWritable*/, false/*fCreate*/);
         LogRegKey("regkeyAddins1", regAddins1);
 
-        regAddins2 = RegOpen(regkeyAnvil, "addins2", fReadUser/*fWritable*/, true/*fCreate*/);
+        regAddins2 = RegOpen(regkeyAnvil, "addins2", fWritable, true/*fCreate*/);
         LogRegKey("regkeyAddins2", regAddins2);
         if (regAddins2 == null)
         {
@@ -215,7 +215,7 @@ namespace addSetup
 
           // True when addins2 has no user name, so the name found or typed is written back after
           // the loop.
-          bool fPresent = string.IsNullOrEmpty(m_strUserName);
+          bool fStoreUserName = string.IsNullOrEmpty(m_strUserName);
           if (string.IsNullOrEmpty(m_strUserName) && regAddins1 != null)
           {
             m_strUserName = (string)regAddins1.GetValue(SZ_RegUserName);
@@ -238,7 +238,7 @@ namespace addSetup
           for (int iAddin = 0; iAddin < CADDINS; iAddin++)
           {
             // process individual add-in or a whole pack...
-            if (iAddin == iAddinCur || (iSpecialBitmask & s_rgAddinPack[iAddin]) != 0x00)
+            if (iAddin == iAddinCur || (iPackBitmask & s_rgAddinPack[iAddin]) != 0x00)
             {
               string strAddinName = s_rgAddinName[iAddin];
 
@@ -251,7 +251,7 @@ namespace addSetup
 
               LogEntry("Addin=" + m_strSetupPrefixArg + "," + strAddinName);
               // Open a key per addin, so can check for key value and new install...
-              RegistryKey regkeyAddinCur = RegOpen(regAddins2, strAddinName, fReadUser/*fWritable*/, !fCreate/*fCreate*/);
+              RegistryKey regkeyAddinCur = RegOpen(regAddins2, strAddinName, fWritable, !fCreate/*fCreate*/);
 
               LogRegKey("regkeyAddin2", regkeyAddinCur);
               if (regkeyAddinCur == null)
@@ -355,7 +355,7 @@ namespace addSetup
           }
 
           // if Anvil Studio didn't know the name, store it now...
-          if (fPresent)
+          if (fStoreUserName)
           {
             try
             {
@@ -538,15 +538,15 @@ namespace addSetup
           int cchOut = 1;
           for (int icchIn = 1; icchIn < rgch.Length; icchIn++)
           {
-            char tcch = rgch[icchIn];
-            switch (tcch)
+            char ch = rgch[icchIn];
+            switch (ch)
             {
               case ' ':
               case '-':
                 continue;
             }
 
-            if (s_strBase32.IndexOf(tcch) >= 0)
+            if (s_strBase32.IndexOf(ch) >= 0)
             {
 
               // after 4 output characters, or at each 5 character group boundary, insert a space...
@@ -556,7 +556,7 @@ namespace addSetup
                 cchOut++;
               }
 
-              strKeyNew += tcch;
+              strKeyNew += ch;
               cchOut++;
 
               // Stop at 24 output characters, which is 20 key characters plus 4 spaces; anything
