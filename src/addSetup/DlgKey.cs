@@ -290,7 +290,7 @@ namespace addSetup
               {
                 fClearStateFromRegistry = true;
                 if (regkeyAddin1 != null)
-                  m_strSetupPrefixFromReg = (string)regkeyAddin1.GetValue("SetupPrefix");
+                  m_strSetupPrefixFromReg = (string)regkeyAddin1.GetValue(SZ_SetupPrefix);
               }
 
               if (!string.IsNullOrEmpty(m_strKeyFromReg) || !string.IsNullOrEmpty(m_strSetupPrefixFromReg))
@@ -528,7 +528,7 @@ namespace addSetup
 
       if (!string.IsNullOrEmpty(strKey))
       {
-        char[] rgch = strKey.Substring(0).ToUpper().ToCharArray();
+        char[] rgch = strKey.ToUpper().ToCharArray();
         // reformatting the first character damages two-key entry because the count of
         //  characters that make up a key is exceeded after reformatting...
         if (((rgch[0] >= '0') && (rgch[0] <= '9')) || ((rgch[0] >= 'A') && (rgch[0] <= 'G')))
@@ -596,9 +596,8 @@ namespace addSetup
             rkeyRoot = regkey.CreateSubKey(strSubkey);
         }
       }
-      catch (Exception e)
+      catch (Exception)
       { // catch any security errors if we don't have permission to open these keys...
-        e.ToString();
         rkeyRoot = null;
       }
       return rkeyRoot;
